@@ -1,0 +1,79 @@
+using CommLayer;
+using CommLayerInterface;
+using FeatureGenerics;
+using System;
+using System.Collections.Generic;
+using Utility;
+
+internal class LineSwitchFeature : LineSwitchScript
+{
+  public LineSwitchFeature(ICommunicationManager commManager)
+    : base(commManager)
+  {
+    System.Data.DataTable dataTable = new System.Data.DataTable(FeatureSet.LineSwitch.Enabled);
+    dataTable.Columns.Add(FeatureSet.LineSwitch.Enabled, typeof(bool));
+    FeatureData.Add(FeatureSet.LineSwitch.Enabled, dataTable);
+  }
+
+  public override List<ushort> UsedMemoryBanks()
+  {
+    return new List<ushort>();
+  }
+
+  internal void ReadEnabledState(NetworkLayout.NetworkNode node)
+  {
+    FeatureData[FeatureSet.LineSwitch.Enabled].Clear();
+    QueueAction(() => this.ReadEnabledCommand(node), FeatureSet.LineSwitch.Enabled, ReadWriteStatus.Read, node);
+  }
+
+  internal void WriteEnabledState(bool enabled, NetworkLayout.NetworkNode node)
+  {
+    FeatureData[FeatureSet.LineSwitch.Enabled].Clear();
+    QueueAction(() => this.WriteEnabledCommand(enabled, node), FeatureSet.LineSwitch.Enabled, ReadWriteStatus.Write, node);
+  }
+
+  protected override void SendLevelCommand(int activeLevel, int inactiveLevel, int polarity, NetworkLayout.NetworkNode node)
+  {
+    byte[] data = new byte[12]
+    {
+      (byte) (inactiveLevel >> 7 & (int) sbyte.MaxValue),
+      (byte) ((uint) inactiveLevel & (uint) sbyte.MaxValue),
+      (byte) polarity,
+      (byte) (activeLevel >> 7 & (int) sbyte.MaxValue),
+      (byte) ((uint) activeLevel & (uint) sbyte.MaxValue),
+      (byte) 0,
+      (byte) 0,
+      (byte) 0,
+      (byte) 0,
+      (byte) 0,
+      (byte) 0,
+      (byte) 0
+    };
+    WriteCommandEntry((ushort) 900, (byte) 127, data, node, true);
+  }
+
+  protected virtual void ReadEnabledCommand(NetworkLayout.NetworkNode node)
+  {
+    ReadMemoryBank((ushort) 4, (byte) 97, (byte) 1, new Action<CommunicationMessage>(OnEnabledReceived), node);
+  }
+
+  protected virtual void WriteEnabledCommand(bool enabled, NetworkLayout.NetworkNode node)
+  {
+    WriteCommandEntry((ushort) 900, (byte) 2, new byte[2]
+    {
+      enabled ? (byte) 1 : (byte) 0,
+      (byte) 8
+    }, node, true);
+  }
+
+  protected virtual void OnEnabledReceived(CommunicationMessage message)
+  {
+    bool enabled = ((int) message.Data[0] & 1) > 0;
+    AddEnabledRow(enabled);
+  }
+
+  protected void AddEnabledRow(bool enabled)
+  {
+    FeatureData[FeatureSet.LineSwitch.Enabled].Rows.Add((object) enabled);
+  }
+}
