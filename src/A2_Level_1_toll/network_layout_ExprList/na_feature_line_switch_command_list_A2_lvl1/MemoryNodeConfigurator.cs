@@ -14,7 +14,7 @@ internal class MemoryNodeConfigurator : LineSwitchScript
         return new List<ushort>() { (ushort)ConstantTable.eo( 9 ) };
     }
 
-    protected override void ApplyNodeLevels( int activeLevel, int inactiveLevel, int polarity, NetworkNode node )
+    protected override void SendLevelCommand( int activeLevel, int inactiveLevel, int polarity, NetworkNode node )
     {
 
         byte[] escNoData = new byte[ConstantTable.eo( 12 )];

@@ -23,7 +23,7 @@ namespace FeatureLineSwitch
         /// <returns>The DataHandler requested</returns>
         public FeatureGenerics.DataHandler.FeatureDataHandlerBase GetDataHandler(FeatureGenerics.ViewModel.FeatureViewModel viewModel, Utility.IFeatures featureSet, FeatureGenerics.DataHandler.PrivilegesData privilegesData=null)
         {
-            return new LineSwitchDataHandler(viewModel as LineSwitchViewModel);
+            return new LineSwitchViewModelIO(viewModel as LineSwitchViewModel);
         }
 
         /// <summary>
@@ -35,23 +35,23 @@ namespace FeatureLineSwitch
         {
             if (scriptId == FeatureScript.ScriptId_ReadValues2)
             {
-                return new LineSwitchMainScript(commManager);
+                return new LineSwitchFeature(commManager);
             }
             else if (scriptId == FeatureScript.ScriptId_WriteValues2)
             {
-                return new LineSwitchTimerScript(commManager);
+                return new LineSwitchController(commManager);
             }
             else if (scriptId == FeatureScript.ScriptId_TimeSetup2)
             {
-                return new LineSwitchFadeScript(commManager);
+                return new FadeFeature(commManager);
             }
             else if (scriptId == FeatureScript.ScriptId_TimeCheck2)
             {
-                return new LineSwitchScheduleScript(commManager);
+                return new ExtendedLineSwitchFeature(commManager);
             }
             else if (scriptId == FeatureScript.ScriptId_Fade)
             {
-                return new LineSwitchLevelScript(commManager);
+                return new MemoryNodeConfigurator(commManager);
             }
             return null;
         }

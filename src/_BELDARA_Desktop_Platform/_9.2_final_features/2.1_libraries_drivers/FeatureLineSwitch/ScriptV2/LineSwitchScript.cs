@@ -37,8 +37,8 @@ abstract class LineSwitchScript : FeatureScript
     {
         // setup object for storing
         DataTable dataTable = new DataTable(FeatureSet.LineSwitch.Values);
-        dataTable.Columns.Add(FeatureSet.LineSwitch.ActiveLevel, typeof(int));
-        dataTable.Columns.Add(FeatureSet.LineSwitch.InactiveLevel, typeof(int));
+        dataTable.Columns.Add(FeatureSet.LineSwitch.HighVoltageLevel, typeof(int));
+        dataTable.Columns.Add(FeatureSet.LineSwitch.LowVoltageLevel, typeof(int));
         FeatureData.Add(FeatureSet.LineSwitch.Values, dataTable);
 
         DataTable dataTable2 = new DataTable(FeatureSet.LineSwitch.MinDimLevel);
@@ -53,7 +53,7 @@ abstract class LineSwitchScript : FeatureScript
     /// <param name="inactiveLevel"></param>
     /// <param name="polarity"></param>
     /// <param name="node"></param>
-    protected abstract void ApplyLevels(int activeLevel, int inactiveLevel, int polarity, NetworkNode node);
+    protected abstract void SendLevelCommand(int activeLevel, int inactiveLevel, int polarity, NetworkNode node);
 
     /// <summary>
     /// Read levels from specified node
@@ -90,7 +90,7 @@ abstract class LineSwitchScript : FeatureScript
         int activeLevel = (polarity == (int)LineSwitchPolarity.Positive) ? active : inactive;
         int inactiveLevel = (polarity == (int)LineSwitchPolarity.Positive) ? inactive : active;
 
-        QueueAction(() => ApplyLevels(activeLevel, inactiveLevel, polarity, node), FeatureSet.LineSwitch.Values,
+        QueueAction(() => SendLevelCommand(activeLevel, inactiveLevel, polarity, node), FeatureSet.LineSwitch.Values,
             ReadWriteStatus.Set, node);
     }
 
