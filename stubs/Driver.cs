@@ -111,11 +111,6 @@ namespace DriverStandIn
             return text.ToString();
         }
 
-        public byte[] Bank(ushort number)
-        {
-            return _banks[number];
-        }
-
         public CommunicationMessage ReadMemoryBank(NetworkNode node, ushort bank, byte address, byte length)
         {
             if (!_banks.TryGetValue(bank, out var memory))
