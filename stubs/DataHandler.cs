@@ -26,13 +26,10 @@ namespace FeatureGenerics.DataHandler
         public FeatureData(string featureId, int? featureIdExtension, int featureVersion)
         {
             FeatureId = featureId;
-            FeatureIdExtension = featureIdExtension;
             FeatureVersion = featureVersion;
         }
 
         public string FeatureId { get; }
-
-        public int? FeatureIdExtension { get; }
 
         public int FeatureVersion { get; set; }
 

@@ -14,12 +14,9 @@ namespace FeatureGenerics.ViewModel
         protected Parameter(string name, string description)
         {
             Name = name;
-            Description = description;
         }
 
         public string Name { get; }
-
-        public string Description { get; }
 
         public string Unit { get; set; }
 
