@@ -64,9 +64,10 @@ namespace DriverStandIn
                         driver.ScriptId = words[1];
                         break;
                     case "bank":
-                        if (!driver._banks.TryGetValue(ushort.Parse(words[1]), out var bank))
+                        ushort number = ushort.Parse(words[1]);
+                        if (!driver._banks.TryGetValue(number, out var bank))
                         {
-                            driver._banks[ushort.Parse(words[1])] = bank = new byte[256];
+                            driver._banks[number] = bank = new byte[256];
                         }
                         Bytes(words, 3).CopyTo(bank, int.Parse(words[2]));
                         break;
