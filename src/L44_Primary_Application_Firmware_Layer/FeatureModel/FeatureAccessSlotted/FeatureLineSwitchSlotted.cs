@@ -30,7 +30,11 @@ internal class ExtendedLineSwitchFeature : FadeFeature
     {
       (byte) fadeOnTime
     }, node);
-    WriteMemoryBank((ushort) 9, (byte) 23, Conversion.ToBigEndianByteArray((ushort) switchOffDelayTime), node);
+    WriteMemoryBank((ushort) 9, (byte) 23, new byte[2]
+    {
+      (byte) (switchOffDelayTime >> 7 & (int) sbyte.MaxValue),
+      (byte) ((uint) switchOffDelayTime & (uint) sbyte.MaxValue)
+    }, node);
     WriteMemoryBank((ushort) 9, (byte) 24, new byte[1]
     {
       (byte) fadeOffTime

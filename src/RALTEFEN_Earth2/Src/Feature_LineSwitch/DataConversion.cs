@@ -62,6 +62,11 @@ class LineSwitchDataConverter : FeatureGenerics.Interfaces.IFeatureConversion
 
     private static void ConvertToLowest(FeatureData data, int targetVersion)
     {
+        if ((data.FeatureVersion == 4) && (targetVersion < 4))
+        {
+            ConvertVersionFourToThree(data);
+        }
+
         if ((data.FeatureVersion == 3) && (targetVersion < 3))
         {
             ConvertVersionThreeToTwo(data);
@@ -129,6 +134,17 @@ class LineSwitchDataConverter : FeatureGenerics.Interfaces.IFeatureConversion
         {
             ConvertVersionThreeToFour(data);
         }
+    }
+
+    private static void ConvertVersionFourToThree(FeatureData data)
+    {
+        // Change Version Number to Be Older
+        data.FeatureVersion = 3;
+
+        // Remove Items From Dictionary
+        data.ItemData.Remove(FeatureSet.LineSwitch.LevelTwoEnabled);
+        data.ItemData.Remove(FeatureSet.LineSwitch.LevelTwoDelayTime);
+        data.ItemData.Remove(FeatureSet.LineSwitch.LevelTwoValue);
     }
 
     private static void ConvertVersionThreeToTwo(FeatureData data)
