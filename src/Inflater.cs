@@ -111,8 +111,8 @@ internal sealed class Inflater
 
         public void DiscardAll()
         {
-            byte[] counter = new byte[0x20 << 5];
-            while ( this.Read( counter, 0, 0x08 << 7 ) > 0 )
+            byte[] buffer = new byte[0x20 << 5];
+            while ( this.Read( buffer, 0, 0x08 << 7 ) > 0 )
             { }
         }
 
@@ -146,7 +146,7 @@ internal sealed class Inflater
             else if ( this.blockType == FixedBlock )
             {
                 this.storedBytesRemaining = 0;
-                this.tables = DeflateTables.fk;
+                this.tables = DeflateTables.FixedTables;
                 this.endOfBlock = false;
             }
             else if ( this.blockType == DynamicBlock )
@@ -154,7 +154,7 @@ internal sealed class Inflater
                 CodeLengthEntry[] literalCodes, distanceCodes;
                 this.ReadDynamicTables( this.bitReader, out literalCodes, out distanceCodes );
                 this.storedBytesRemaining = 0;
-                this.tables = DeflateTables.fq( literalCodes, distanceCodes );
+                this.tables = DeflateTables.BuildTables( literalCodes, distanceCodes );
                 this.endOfBlock = false;
             }
             this.blockEndBits = this.bitReader.bitPosition;
@@ -279,7 +279,7 @@ internal sealed class Inflater
         private static int DecodeLength( BitReader reader, int symbol )
         {
             int baseLength, extraBits;
-            DeflateTables.fq( symbol, out baseLength, out extraBits );
+            DeflateTables.GetLengthBase( symbol, out baseLength, out extraBits );
 
             if ( extraBits > 0 )
             {
@@ -292,8 +292,8 @@ internal sealed class Inflater
         private static int DecodeDistance( BitReader reader, HuffmanNode tree )
         {
             int code = DecodeSymbol( reader, tree );
-            int baseDistance = DeflateTables.fo[code];
-            int extraBits = DeflateTables.fp[code];
+            int baseDistance = DeflateTables.DistanceBase[code];
+            int extraBits = DeflateTables.DistanceExtraBits[code];
 
             if ( extraBits > 0 )
             {
@@ -309,14 +309,14 @@ internal sealed class Inflater
             int distanceCount = reader.ReadBits( 5 ) + 1;
             int codeLengthCount = reader.ReadBits( 4 ) + 4;
 
-            int[] order = DeflateTables.fl;
+            int[] order = DeflateTables.CodeLengthOrder;
             int[] codeLengthLengths = new int[19];
             for ( int i = 0; i < codeLengthCount; i++ )
             {
                 codeLengthLengths[order[i]] = reader.ReadBits( 3 );
             }
 
-            HuffmanNode codeLengthTree = DeflateTables.ia( DeflateTables.fq( codeLengthLengths ) );
+            HuffmanNode codeLengthTree = DeflateTables.BuildTree( DeflateTables.CreateCodes( codeLengthLengths ) );
             int[] lengths = ReadCodeLengths( reader, codeLengthTree, literalCount + distanceCount );
 
             literalCodes = new CodeLengthEntry[literalCount];
@@ -324,14 +324,14 @@ internal sealed class Inflater
             {
                 literalCodes[i].Length = lengths[i];
             }
-            DeflateTables.fq( literalCodes );
+            DeflateTables.AssignCodes( literalCodes );
 
             distanceCodes = new CodeLengthEntry[distanceCount];
             for ( int i = 0; i < distanceCount; i++ )
             {
                 distanceCodes[i].Length = lengths[i + literalCount];
             }
-            DeflateTables.fq( distanceCodes );
+            DeflateTables.AssignCodes( distanceCodes );
         }
 
         private static int[] ReadCodeLengths( BitReader reader, HuffmanNode tree, int count )
