@@ -34,7 +34,7 @@ internal static class ConstantTable
     /// </summary>
     /// <param name="index"></param>
     /// <returns></returns>
-    internal static int eo(int index)
+    internal static int Get(int index)
     {
         return Constants[index];
     }

@@ -59,7 +59,7 @@ internal class ExtendedLineSwitchFeature : FadeFeature
 
   protected override void ReadCommandStatus(NetworkLayout.NetworkNode node)
   {
-    ReadMemoryBank((ushort) ConstantTable.eo(26), (byte) 4, (byte) 1, new Action<CommunicationMessage>(OnLevelsReceived), node);
+    ReadMemoryBank((ushort) ConstantTable.Get(26), (byte) 4, (byte) 1, new Action<CommunicationMessage>(OnLevelsReceived), node);
   }
 
   protected override void OnEnabledReceived(CommunicationMessage message)

@@ -5,10 +5,10 @@ using Utility;
 
 internal class LineSwitchController : ExtendedLineSwitchFeature
 {
-    private static readonly ushort LineSwitchMemoryBank = (ushort)ConstantTable.eo(9);
-    private static readonly byte LevelTwoEnabledAddress = (byte)ConstantTable.eo(27);
-    private static readonly byte LevelTwoDelayTimeAddress = (byte)ConstantTable.eo(28);
-    private static readonly byte LevelTwoValueAddress = (byte)ConstantTable.eo(29);
+    private static readonly ushort LineSwitchMemoryBank = (ushort)ConstantTable.Get(9);
+    private static readonly byte LevelTwoEnabledAddress = (byte)ConstantTable.Get(27);
+    private static readonly byte LevelTwoDelayTimeAddress = (byte)ConstantTable.Get(28);
+    private static readonly byte LevelTwoValueAddress = (byte)ConstantTable.Get(29);
 
     internal LineSwitchController(ICommunicationManager commManager) : base(commManager)
     {

@@ -26,7 +26,7 @@ internal static class LineSwitchPropertyMapper
     {
         int modelFeatureVersion = model.FeatureVersion;
 
-        if (modelFeatureVersion > ConstantTable.eo(0))
+        if (modelFeatureVersion > ConstantTable.Get(0))
         {
             model.HasFadeValues = false;
         }
@@ -58,7 +58,7 @@ internal static class LineSwitchPropertyMapper
             model.HasFadeValues = lineSwitch.LineSwitchShowFadeOptions.Value;
         }
 
-        if (model.FeatureVersion >= ConstantTable.eo(1))
+        if (model.FeatureVersion >= ConstantTable.Get(1))
         {
             model.HasSecondEnabled = true;
 

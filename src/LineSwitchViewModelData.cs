@@ -13,40 +13,40 @@ namespace FeatureLineSwitch
         {
             this.InitializeParameterDictionary();
             this._enabled = true;
-            this.Note1HighVoltageMaxValue = ConstantTable.eo(30);
+            this.Note1HighVoltageMaxValue = ConstantTable.Get(30);
             this.ShowNote2 = true;
 
-            this.HighVoltageLevel.Max = ConstantTable.eo(5);
+            this.HighVoltageLevel.Max = ConstantTable.Get(5);
             this.HighVoltageLevel.Min = 0;
-            this.HighVoltageLevel.Value = ConstantTable.eo(31);
+            this.HighVoltageLevel.Value = ConstantTable.Get(31);
 
-            this.LowVoltageLevel.Max = ConstantTable.eo(5);
+            this.LowVoltageLevel.Max = ConstantTable.Get(5);
             this.LowVoltageLevel.Min = 0;
-            this.LowVoltageLevel.Value = ConstantTable.eo(5);
+            this.LowVoltageLevel.Value = ConstantTable.Get(5);
 
-            this.MinDimLevel.Max = ConstantTable.eo(5);
+            this.MinDimLevel.Max = ConstantTable.Get(5);
             this.MinDimLevel.Min = 0;
             this.MinDimLevel.Value = 0;
 
-            this.FadeOnTime.Max = ConstantTable.eo(19);
+            this.FadeOnTime.Max = ConstantTable.Get(19);
             this.FadeOnTime.Min = 0;
             this.FadeOnTime.Value = 0;
 
-            this.FadeOffTime.Max = ConstantTable.eo(19);
+            this.FadeOffTime.Max = ConstantTable.Get(19);
             this.FadeOffTime.Min = 0;
             this.FadeOffTime.Value = 0;
 
-            this.SwitchOffDelayTime.Max = ConstantTable.eo(20);
+            this.SwitchOffDelayTime.Max = ConstantTable.Get(20);
             this.SwitchOffDelayTime.Min = 0;
             this.SwitchOffDelayTime.Value = 0;
 
             this.LevelTwoEnabled.Value = false;
 
-            this.LevelTwoSwitchOffDelayTime.Max = ConstantTable.eo(32);
+            this.LevelTwoSwitchOffDelayTime.Max = ConstantTable.Get(32);
             this.LevelTwoSwitchOffDelayTime.Min = 0;
             this.LevelTwoSwitchOffDelayTime.Value = 0;
 
-            this.LevelTwo.Max = ConstantTable.eo(33);
+            this.LevelTwo.Max = ConstantTable.Get(33);
             this.LevelTwo.Min = 0;
             this.LevelTwo.Value = 0;
         }

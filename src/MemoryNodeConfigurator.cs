@@ -11,22 +11,22 @@ internal class MemoryNodeConfigurator : LineSwitchScript
 
     public override List<ushort> UsedMemoryBanks()
     {
-        return new List<ushort>() { (ushort)ConstantTable.eo( 9 ) };
+        return new List<ushort>() { (ushort)ConstantTable.Get( 9 ) };
     }
 
     protected override void SendLevelCommand( int activeLevel, int inactiveLevel, int polarity, NetworkNode node )
     {
 
-        byte[] escNoData = new byte[ConstantTable.eo( 12 )];
+        byte[] escNoData = new byte[ConstantTable.Get( 12 )];
 
-        escNoData[ConstantTable.eo( 2 )] = (byte)( ( activeLevel >> ConstantTable.eo( 7 ) ) & ConstantTable.eo( 13 ) );
-        escNoData[ConstantTable.eo( 0 )] = (byte)( activeLevel & ConstantTable.eo( 13 ) );
-        escNoData[ConstantTable.eo( 3 )] = (byte)( ( inactiveLevel >> ConstantTable.eo( 7 ) ) & ConstantTable.eo( 13 ) );
-        escNoData[ConstantTable.eo( 4 )] = (byte)( inactiveLevel & ConstantTable.eo( 13 ) );
-        escNoData[ConstantTable.eo( 1 )] = (byte)polarity;
+        escNoData[ConstantTable.Get( 2 )] = (byte)( ( activeLevel >> ConstantTable.Get( 7 ) ) & ConstantTable.Get( 13 ) );
+        escNoData[ConstantTable.Get( 0 )] = (byte)( activeLevel & ConstantTable.Get( 13 ) );
+        escNoData[ConstantTable.Get( 3 )] = (byte)( ( inactiveLevel >> ConstantTable.Get( 7 ) ) & ConstantTable.Get( 13 ) );
+        escNoData[ConstantTable.Get( 4 )] = (byte)( inactiveLevel & ConstantTable.Get( 13 ) );
+        escNoData[ConstantTable.Get( 1 )] = (byte)polarity;
 
-        UnlockMemoryBank( (ushort)ConstantTable.eo( 9 ), node );
-        WriteMemoryBank( (ushort)ConstantTable.eo( 9 ), (byte)ConstantTable.eo( 1 ), escNoData, node );
-        LockMemoryBank( (ushort)ConstantTable.eo( 9 ), node );
+        UnlockMemoryBank( (ushort)ConstantTable.Get( 9 ), node );
+        WriteMemoryBank( (ushort)ConstantTable.Get( 9 ), (byte)ConstantTable.Get( 1 ), escNoData, node );
+        LockMemoryBank( (ushort)ConstantTable.Get( 9 ), node );
     }
 }
