@@ -57,9 +57,9 @@ internal class ExtendedLineSwitchFeature : FadeFeature
     ReadMemoryBank((ushort) 9, (byte) 25, (byte) 1, new Action<CommunicationMessage>(OnEnabledReceived), node);
   }
 
-  protected override void ReadCommandStatus(NetworkLayout.NetworkNode node)
+  protected override void ReadMinDimLevelCommand(NetworkLayout.NetworkNode node)
   {
-    ReadMemoryBank((ushort) ConstantTable.Get(26), (byte) 4, (byte) 1, new Action<CommunicationMessage>(OnLevelsReceived), node);
+    ReadMemoryBank((ushort) ConstantTable.Get(26), (byte) 4, (byte) 1, new Action<CommunicationMessage>(OnMinDimLevelReceived), node);
   }
 
   protected override void OnEnabledReceived(CommunicationMessage message)
@@ -68,7 +68,7 @@ internal class ExtendedLineSwitchFeature : FadeFeature
     AddEnabledRow(enabled);
   }
 
-  protected void OnLevelsReceived(CommunicationMessage message)
+  protected void OnMinDimLevelReceived(CommunicationMessage message)
   {
     AddMinDimLevelRow((int) message.Data[0]);
   }

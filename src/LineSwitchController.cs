@@ -27,7 +27,7 @@ internal class LineSwitchController : ExtendedLineSwitchFeature
     /// Clears the stored Level Two feature state and queues its retrieval from the specified line switch
     /// </summary>
     /// <param name="node">The line switch node</param>
-    internal void ClearEnabledState(NetworkLayout.NetworkNode node)
+    internal void ReadLevelTwoEnabled(NetworkLayout.NetworkNode node)
     {
         FeatureData[FeatureSet.LineSwitch.LevelTwoEnabled].Clear();
 
@@ -39,7 +39,7 @@ internal class LineSwitchController : ExtendedLineSwitchFeature
     /// </summary>
     /// <param name="enabled">True if the Level Two feature is enabled; False otherwise</param>
     /// <param name="node">The line switch node</param>
-    internal void SetEnabledState(bool enabled, NetworkLayout.NetworkNode node)
+    internal void WriteLevelTwoEnabled(bool enabled, NetworkLayout.NetworkNode node)
     {
         FeatureData[FeatureSet.LineSwitch.LevelTwoEnabled].Clear();
 
@@ -50,7 +50,7 @@ internal class LineSwitchController : ExtendedLineSwitchFeature
     /// Clears the stored Level Two delay time and queues its retrieval from the specified line switch
     /// </summary>
     /// <param name="node">The line switch node</param>
-    internal void ClearDelayTime(NetworkLayout.NetworkNode node)
+    internal void ReadDelayTime(NetworkLayout.NetworkNode node)
     {
         FeatureData[FeatureSet.LineSwitch.LevelTwoDelayTime].Clear();
 
@@ -61,7 +61,7 @@ internal class LineSwitchController : ExtendedLineSwitchFeature
     /// Clears the stored Level Two value and queues its retrieval from the specified line switch
     /// </summary>
     /// <param name="node">The line switch node</param>
-    internal void ClearValue(NetworkLayout.NetworkNode node)
+    internal void ReadLevelTwoValue(NetworkLayout.NetworkNode node)
     {
         FeatureData[FeatureSet.LineSwitch.LevelTwoValue].Clear();
 
@@ -136,19 +136,19 @@ internal class LineSwitchController : ExtendedLineSwitchFeature
 
     private void BeginGetLineSwitchLevelTwoDelayTime(NetworkLayout.NetworkNode node)
     {
-        ReadMemoryBank(LineSwitchMemoryBank, LevelTwoDelayTimeAddress, 2, FinalizeGetLineSwitchLevelTwoDelayTime, node);
+        ReadMemoryBank(LineSwitchMemoryBank, LevelTwoDelayTimeAddress, 2, FinalizeGetLineSwitchLevelTwoDelayTimeOrValue, node);
     }
 
     private void BeginGetLineSwitchLevelTwoValue(NetworkLayout.NetworkNode node)
     {
-        ReadMemoryBank(LineSwitchMemoryBank, LevelTwoValueAddress, 2, FinalizeGetLineSwitchLevelTwoDelayTime, node);
+        ReadMemoryBank(LineSwitchMemoryBank, LevelTwoValueAddress, 2, FinalizeGetLineSwitchLevelTwoDelayTimeOrValue, node);
     }
 
     /// <summary>
     /// Stores the Level Two delay time or value read from the line switch
     /// </summary>
     /// <param name="message">The received message</param>
-    private void FinalizeGetLineSwitchLevelTwoDelayTime(CommLayerInterface.CommunicationMessage message)
+    private void FinalizeGetLineSwitchLevelTwoDelayTimeOrValue(CommLayerInterface.CommunicationMessage message)
     {
         if (message.Addr == LevelTwoDelayTimeAddress)
         {

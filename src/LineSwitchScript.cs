@@ -73,7 +73,7 @@ abstract class LineSwitchScript : FeatureScript
     /// <param name="highVoltLevel"></param>
     /// <param name="lowVoltLevel"></param>
     /// <param name="node"></param>
-    internal void SetArcPowerLevels(int highVoltLevel,
+    internal void WriteLevels(int highVoltLevel,
         int lowVoltLevel,
         NetworkNode node)
     {
@@ -98,11 +98,11 @@ abstract class LineSwitchScript : FeatureScript
     /// Clear and read back the min dim level.
     /// </summary>
     /// <param name="node"></param>
-    internal void ResetMinDimLevels(NetworkNode node)
+    internal void ReadMinDimLevel(NetworkNode node)
     {
         FeatureData[FeatureSet.LineSwitch.MinDimLevel].Clear();
 
-        QueueAction(() => ReadCommandStatus(node), FeatureSet.LineSwitch.MinDimLevel,
+        QueueAction(() => ReadMinDimLevelCommand(node), FeatureSet.LineSwitch.MinDimLevel,
             ReadWriteStatus.Get, node);
     }
 
@@ -110,7 +110,7 @@ abstract class LineSwitchScript : FeatureScript
     /// Send min dim level command.
     /// </summary>
     /// <param name="node"></param>
-    protected virtual void ReadCommandStatus(NetworkNode node)
+    protected virtual void ReadMinDimLevelCommand(NetworkNode node)
     {
         base.ReadCommand(MIN_DIMLEVEL_COMMAND, (message) => ReceiveMinDimLevel(message, node), node);
     }

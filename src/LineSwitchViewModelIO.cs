@@ -296,7 +296,7 @@ internal class LineSwitchViewModelIO : FeatureDataHandlerBase, IFileDataHandler
         var lineSwitchScriptV2 = Script as FadeFeature;
         var lineSwitchScriptV4 = Script as LineSwitchController;
 
-        ExecuteReadWriteFunction(() => lineSwitchScript.ResetMinDimLevels(ReadNode), FeatureSet.LineSwitch.MinDimLevel);
+        ExecuteReadWriteFunction(() => lineSwitchScript.ReadMinDimLevel(ReadNode), FeatureSet.LineSwitch.MinDimLevel);
         ExecuteReadWriteFunction(() => lineSwitchScript.RefreshLevels(ReadNode), FeatureSet.LineSwitch.Values);
 
         if (lineSwitchScriptV2 != null)
@@ -306,9 +306,9 @@ internal class LineSwitchViewModelIO : FeatureDataHandlerBase, IFileDataHandler
 
         if (lineSwitchScriptV4 != null)
         {
-            ExecuteReadWriteFunction(() => lineSwitchScriptV4.ClearEnabledState(ReadNode), FeatureSet.LineSwitch.LevelTwoEnabled);
-            ExecuteReadWriteFunction(() => lineSwitchScriptV4.ClearDelayTime(ReadNode), FeatureSet.LineSwitch.LevelTwoDelayTime);
-            ExecuteReadWriteFunction(() => lineSwitchScriptV4.ClearValue(ReadNode), FeatureSet.LineSwitch.LevelTwoValue);
+            ExecuteReadWriteFunction(() => lineSwitchScriptV4.ReadLevelTwoEnabled(ReadNode), FeatureSet.LineSwitch.LevelTwoEnabled);
+            ExecuteReadWriteFunction(() => lineSwitchScriptV4.ReadDelayTime(ReadNode), FeatureSet.LineSwitch.LevelTwoDelayTime);
+            ExecuteReadWriteFunction(() => lineSwitchScriptV4.ReadLevelTwoValue(ReadNode), FeatureSet.LineSwitch.LevelTwoValue);
         }
     }
 
@@ -335,7 +335,7 @@ internal class LineSwitchViewModelIO : FeatureDataHandlerBase, IFileDataHandler
         var lineSwitchScriptV2 = Script as FadeFeature;
         var lineSwitchScriptV4 = Script as LineSwitchController;
 
-        ExecuteReadWriteFunction(() => lineSwitchScript.SetArcPowerLevels(Model.HighVoltageLevel.Value, Model.LowVoltageLevel.Value, WriteNode), FeatureSet.LineSwitch.Values);
+        ExecuteReadWriteFunction(() => lineSwitchScript.WriteLevels(Model.HighVoltageLevel.Value, Model.LowVoltageLevel.Value, WriteNode), FeatureSet.LineSwitch.Values);
 
         if (lineSwitchScriptV2 != null)
         {
@@ -344,7 +344,7 @@ internal class LineSwitchViewModelIO : FeatureDataHandlerBase, IFileDataHandler
 
         if (lineSwitchScriptV4 != null)
         {
-            ExecuteReadWriteFunction(() => lineSwitchScriptV4.SetEnabledState(Model.LevelTwoEnabled.Value, WriteNode), FeatureSet.LineSwitch.LevelTwoEnabled);
+            ExecuteReadWriteFunction(() => lineSwitchScriptV4.WriteLevelTwoEnabled(Model.LevelTwoEnabled.Value, WriteNode), FeatureSet.LineSwitch.LevelTwoEnabled);
             ExecuteReadWriteFunction(() => lineSwitchScriptV4.WriteDelayTime(Model.LevelTwoSwitchOffDelayTime.Value, WriteNode), FeatureSet.LineSwitch.LevelTwoDelayTime);
             ExecuteReadWriteFunction(() => lineSwitchScriptV4.WriteLevelTwoValue(Model.LevelTwo.Value, WriteNode), FeatureSet.LineSwitch.LevelTwoValue);
         }

@@ -17,16 +17,16 @@ internal class MemoryNodeConfigurator : LineSwitchScript
     protected override void SendLevelCommand( int activeLevel, int inactiveLevel, int polarity, NetworkNode node )
     {
 
-        byte[] escNoData = new byte[ConstantTable.Get( 12 )];
+        byte[] data = new byte[ConstantTable.Get( 12 )];
 
-        escNoData[ConstantTable.Get( 2 )] = (byte)( ( activeLevel >> ConstantTable.Get( 7 ) ) & ConstantTable.Get( 13 ) );
-        escNoData[ConstantTable.Get( 0 )] = (byte)( activeLevel & ConstantTable.Get( 13 ) );
-        escNoData[ConstantTable.Get( 3 )] = (byte)( ( inactiveLevel >> ConstantTable.Get( 7 ) ) & ConstantTable.Get( 13 ) );
-        escNoData[ConstantTable.Get( 4 )] = (byte)( inactiveLevel & ConstantTable.Get( 13 ) );
-        escNoData[ConstantTable.Get( 1 )] = (byte)polarity;
+        data[ConstantTable.Get( 2 )] = (byte)( ( activeLevel >> ConstantTable.Get( 7 ) ) & ConstantTable.Get( 13 ) );
+        data[ConstantTable.Get( 0 )] = (byte)( activeLevel & ConstantTable.Get( 13 ) );
+        data[ConstantTable.Get( 3 )] = (byte)( ( inactiveLevel >> ConstantTable.Get( 7 ) ) & ConstantTable.Get( 13 ) );
+        data[ConstantTable.Get( 4 )] = (byte)( inactiveLevel & ConstantTable.Get( 13 ) );
+        data[ConstantTable.Get( 1 )] = (byte)polarity;
 
         UnlockMemoryBank( (ushort)ConstantTable.Get( 9 ), node );
-        WriteMemoryBank( (ushort)ConstantTable.Get( 9 ), (byte)ConstantTable.Get( 1 ), escNoData, node );
+        WriteMemoryBank( (ushort)ConstantTable.Get( 9 ), (byte)ConstantTable.Get( 1 ), data, node );
         LockMemoryBank( (ushort)ConstantTable.Get( 9 ), node );
     }
 }
