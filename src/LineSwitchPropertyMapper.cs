@@ -24,38 +24,34 @@ internal static class LineSwitchPropertyMapper
 
     private static void ApplyProperties(IPropertiesLineSwitch properties, LineSwitchViewModelData model)
     {
-        int modelFeatureVersion = model.FeatureVersion;
-
-        if (modelFeatureVersion > ConstantTable.Get(0))
+        if (model.FeatureVersion > ConstantTable.Get(0))
         {
             model.HasFadeValues = false;
         }
 
-        var lineSwitch = properties;
-
-        if (lineSwitch == null)
+        if (properties == null)
         {
             return;
         }
 
-        if (lineSwitch.LineSwitchHasEnabled.HasValue)
+        if (properties.LineSwitchHasEnabled.HasValue)
         {
-            model.HasEnabled = lineSwitch.LineSwitchHasEnabled.Value;
+            model.HasEnabled = properties.LineSwitchHasEnabled.Value;
         }
 
-        if (lineSwitch.LineSwitchNote1HighVoltageMaxValue.HasValue)
+        if (properties.LineSwitchNote1HighVoltageMaxValue.HasValue)
         {
-            model.Note1HighVoltageMaxValue = lineSwitch.LineSwitchNote1HighVoltageMaxValue.Value;
+            model.Note1HighVoltageMaxValue = properties.LineSwitchNote1HighVoltageMaxValue.Value;
         }
 
-        if (lineSwitch.LineSwitchShowNote2.HasValue)
+        if (properties.LineSwitchShowNote2.HasValue)
         {
-            model.ShowNote2 = lineSwitch.LineSwitchShowNote2.Value;
+            model.ShowNote2 = properties.LineSwitchShowNote2.Value;
         }
 
-        if (lineSwitch.LineSwitchShowFadeOptions.HasValue)
+        if (properties.LineSwitchShowFadeOptions.HasValue)
         {
-            model.HasFadeValues = lineSwitch.LineSwitchShowFadeOptions.Value;
+            model.HasFadeValues = properties.LineSwitchShowFadeOptions.Value;
         }
 
         if (model.FeatureVersion >= ConstantTable.Get(1))
