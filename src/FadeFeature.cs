@@ -27,7 +27,7 @@ internal class FadeFeature : LineSwitchFeature
   {
     return new List<ushort>()
     {
-      (ushort)9
+      9
     };
   }
 
@@ -39,12 +39,12 @@ internal class FadeFeature : LineSwitchFeature
 
   internal void WriteFadeValues(int fadeOnTime, int switchOffDelayTime, int fadeOffTime, NetworkLayout.NetworkNode node)
   {
-    if (fadeOnTime < 0 || fadeOnTime > (int) byte.MaxValue)
-      throw new ArgumentException(string.Format(FeatureGenericStrings.Script_FeatureValueNotWithinRange, (object) "fadeOnTime", (object) "0, 255"));
-    if (switchOffDelayTime < 0 || switchOffDelayTime > (int) ushort.MaxValue)
-      throw new ArgumentException(string.Format(FeatureGenericStrings.Script_FeatureValueNotWithinRange, (object) "switchOffDelayTime", (object) "0 - 65535"));
-    if (fadeOffTime < 0 || fadeOffTime > (int) byte.MaxValue)
-      throw new ArgumentException(string.Format(FeatureGenericStrings.Script_FeatureValueNotWithinRange, (object) "fadeOffTime", (object) "0, 255"));
+    if (fadeOnTime < 0 || fadeOnTime > byte.MaxValue)
+      throw new ArgumentException(string.Format(FeatureGenericStrings.Script_FeatureValueNotWithinRange, "fadeOnTime", "0, 255"));
+    if (switchOffDelayTime < 0 || switchOffDelayTime > ushort.MaxValue)
+      throw new ArgumentException(string.Format(FeatureGenericStrings.Script_FeatureValueNotWithinRange, "switchOffDelayTime", "0 - 65535"));
+    if (fadeOffTime < 0 || fadeOffTime > byte.MaxValue)
+      throw new ArgumentException(string.Format(FeatureGenericStrings.Script_FeatureValueNotWithinRange, "fadeOffTime", "0, 255"));
     QueueAction(() => this.SendFadeCommand(fadeOnTime, switchOffDelayTime, fadeOffTime, node), FeatureSet.LineSwitch.FadeValues, ReadWriteStatus.Write, node);
   }
 
@@ -53,26 +53,26 @@ internal class FadeFeature : LineSwitchFeature
     byte[] data = new byte[12]
     {
       (byte) fadeOffTime,
-      (byte) (switchOffDelayTime >> 7 & (int) sbyte.MaxValue),
-      (byte) ((uint) switchOffDelayTime & (uint) sbyte.MaxValue),
+      (byte) (switchOffDelayTime >> 7 & sbyte.MaxValue),
+      (byte) (switchOffDelayTime & sbyte.MaxValue),
       (byte) fadeOnTime,
-      (byte) 1,
-      (byte) 0,
-      (byte) 0,
-      (byte) 0,
-      (byte) 0,
-      (byte) 0,
-      (byte) 0,
-      (byte) 0
+      1,
+      0,
+      0,
+      0,
+      0,
+      0,
+      0,
+      0
     };
-    WriteCommandEntry((ushort) 900, (byte) 86, data, node, true);
+    WriteCommandEntry(900, 86, data, node, true);
   }
 
   private void ReadFadeCommand(NetworkLayout.NetworkNode node)
   {
-    ReadMemoryBank((ushort) 9, (byte) 22, (byte) 1, new Action<CommunicationMessage>(OnFadeReceived), node);
-    ReadMemoryBank((ushort) 9, (byte) 23, (byte) 2, new Action<CommunicationMessage>(OnFadeReceived), node);
-    ReadMemoryBank((ushort) 9, (byte) 24, (byte) 1, new Action<CommunicationMessage>(OnFadeReceived), node);
+    ReadMemoryBank(9, 22, 1, OnFadeReceived, node);
+    ReadMemoryBank(9, 23, 2, OnFadeReceived, node);
+    ReadMemoryBank(9, 24, 1, OnFadeReceived, node);
   }
 
   private void OnFadeReceived(CommunicationMessage message)
@@ -80,13 +80,13 @@ internal class FadeFeature : LineSwitchFeature
     switch (message.Addr)
     {
       case 22:
-        _fadeOnTime = (int) message.Data[0];
+        _fadeOnTime = message.Data[0];
         break;
       case 23:
-        _switchOffDelayTime = ((int) message.Data[0] << 7) + (int) message.Data[1];
+        _switchOffDelayTime = (message.Data[0] << 7) + message.Data[1];
         break;
       case 24:
-        _fadeOffTime = (int) message.Data[0];
+        _fadeOffTime = message.Data[0];
         AddFadeRow(_fadeOnTime, _switchOffDelayTime, _fadeOffTime);
         break;
     }
@@ -94,6 +94,6 @@ internal class FadeFeature : LineSwitchFeature
 
   private void AddFadeRow(int fadeOnTime, int switchOffDelayTime, int fadeOffTime)
   {
-    FeatureData[FeatureSet.LineSwitch.FadeValues].Rows.Add((object) fadeOnTime, (object) switchOffDelayTime, (object) fadeOffTime);
+    FeatureData[FeatureSet.LineSwitch.FadeValues].Rows.Add(fadeOnTime, switchOffDelayTime, fadeOffTime);
   }
 }

@@ -1,7 +1,6 @@
 using CommLayer;
 using CommLayerInterface;
 using FeatureGenerics;
-using System;
 using System.Collections.Generic;
 using Utility;
 
@@ -36,44 +35,44 @@ internal class LineSwitchFeature : LineSwitchScript
   {
     byte[] data = new byte[12]
     {
-      (byte) (inactiveLevel >> 7 & (int) sbyte.MaxValue),
-      (byte) ((uint) inactiveLevel & (uint) sbyte.MaxValue),
+      (byte) (inactiveLevel >> 7 & sbyte.MaxValue),
+      (byte) (inactiveLevel & sbyte.MaxValue),
       (byte) polarity,
-      (byte) (activeLevel >> 7 & (int) sbyte.MaxValue),
-      (byte) ((uint) activeLevel & (uint) sbyte.MaxValue),
-      (byte) 0,
-      (byte) 0,
-      (byte) 0,
-      (byte) 0,
-      (byte) 0,
-      (byte) 0,
-      (byte) 0
+      (byte) (activeLevel >> 7 & sbyte.MaxValue),
+      (byte) (activeLevel & sbyte.MaxValue),
+      0,
+      0,
+      0,
+      0,
+      0,
+      0,
+      0
     };
-    WriteCommandEntry((ushort) 900, (byte) 127, data, node, true);
+    WriteCommandEntry(900, 127, data, node, true);
   }
 
   protected virtual void ReadEnabledCommand(NetworkLayout.NetworkNode node)
   {
-    ReadMemoryBank((ushort) 4, (byte) 97, (byte) 1, new Action<CommunicationMessage>(OnEnabledReceived), node);
+    ReadMemoryBank(4, 97, 1, OnEnabledReceived, node);
   }
 
   protected virtual void WriteEnabledCommand(bool enabled, NetworkLayout.NetworkNode node)
   {
-    WriteCommandEntry((ushort) 900, (byte) 2, new byte[2]
+    WriteCommandEntry(900, 2, new byte[2]
     {
       enabled ? (byte) 1 : (byte) 0,
-      (byte) 8
+      8
     }, node, true);
   }
 
   protected virtual void OnEnabledReceived(CommunicationMessage message)
   {
-    bool enabled = ((int) message.Data[0] & 1) > 0;
+    bool enabled = (message.Data[0] & 1) > 0;
     AddEnabledRow(enabled);
   }
 
   protected void AddEnabledRow(bool enabled)
   {
-    FeatureData[FeatureSet.LineSwitch.Enabled].Rows.Add((object) enabled);
+    FeatureData[FeatureSet.LineSwitch.Enabled].Rows.Add(enabled);
   }
 }
