@@ -373,31 +373,22 @@ internal class LineSwitchViewModelIO : FeatureDataHandlerBase, IFileDataHandler
 
         if (featureName == FeatureSet.LineSwitch.Enabled)
         {
-            var enabled = (bool)data.Rows[0][FeatureSet.LineSwitch.Enabled];
-            TempModel.FeatureEnabled = enabled;
+            TempModel.FeatureEnabled = (bool)data.Rows[0][FeatureSet.LineSwitch.Enabled];
         }
         else if (featureName == Utility.FeatureSet.LineSwitch.MinDimLevel)
         {
-            var minDimLevel = (int)data.Rows[0][FeatureSet.LineSwitch.MinDimLevel];
-            TempModel.MinDimLevel.Value = minDimLevel;
+            TempModel.MinDimLevel.Value = (int)data.Rows[0][FeatureSet.LineSwitch.MinDimLevel];
         }
         else if (featureName == FeatureSet.LineSwitch.Values)
         {
-            var lowVoltageLevel = (int)data.Rows[0][FeatureSet.LineSwitch.LowVoltageLevel];
-            TempModel.LowVoltageLevel.Value = lowVoltageLevel;
-            var highVoltageLevel = (int)data.Rows[0][FeatureSet.LineSwitch.HighVoltageLevel];
-            TempModel.HighVoltageLevel.Value = highVoltageLevel;
+            TempModel.LowVoltageLevel.Value = (int)data.Rows[0][FeatureSet.LineSwitch.LowVoltageLevel];
+            TempModel.HighVoltageLevel.Value = (int)data.Rows[0][FeatureSet.LineSwitch.HighVoltageLevel];
         }
         else if (featureName == FeatureSet.LineSwitch.FadeValues)
         {
-            var fadeOnTime = (int)data.Rows[0][FeatureSet.LineSwitch.FadeOnTime];
-            TempModel.FadeOnTime.Value = fadeOnTime;
-
-            var switchOffDelayTime = (int)data.Rows[0][ FeatureSet.LineSwitch.SwitchOffDelayTime];
-            TempModel.SwitchOffDelayTime.Value = switchOffDelayTime;
-
-            var fadeOffTime = (int)data.Rows[0][FeatureSet.LineSwitch.FadeOffTime];
-            TempModel.FadeOffTime.Value = fadeOffTime;
+            TempModel.FadeOnTime.Value = (int)data.Rows[0][FeatureSet.LineSwitch.FadeOnTime];
+            TempModel.SwitchOffDelayTime.Value = (int)data.Rows[0][FeatureSet.LineSwitch.SwitchOffDelayTime];
+            TempModel.FadeOffTime.Value = (int)data.Rows[0][FeatureSet.LineSwitch.FadeOffTime];
         }
         else if (featureName == FeatureSet.LineSwitch.LevelTwoEnabled)
         {
