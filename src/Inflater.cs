@@ -174,7 +174,7 @@ internal sealed class Inflater
                 if ( this.storedBytesRemaining > 0 )
                 {
                     int bytesToCopy = Math.Min( count, this.storedBytesRemaining );
-                    this.bitReader.ReadBytes( buffer, offset, bytesToCopy );
+                    bytesToCopy = this.bitReader.ReadBytes( buffer, offset, bytesToCopy );
                     this.window.WriteBytes( buffer, offset, bytesToCopy );
                     this.storedBytesRemaining -= bytesToCopy;
                     count -= bytesToCopy;
@@ -450,10 +450,15 @@ internal sealed class Inflater
             this.bitBuffer = 0;
         }
 
-        internal void ReadBytes( byte[] buffer, int offset, int count )
+        internal int ReadBytes( byte[] buffer, int offset, int count )
         {
             int bytesRead = this.stream.Read( buffer, offset, count );
+            if ( bytesRead == 0 )
+            {
+                throw new InvalidDataException( "Compressed data ends inside a stored block." );
+            }
             this.bitPosition += bytesRead * 8;
+            return bytesRead;
         }
 
         internal long bitPosition;

@@ -38,6 +38,14 @@ public class InflaterTests
         return Pack(bits[0] + type + bits.Substring(3));
     }
 
+    /// <summary>
+    /// A stream that hands over at most one byte a read, as a network stream may.
+    /// </summary>
+    private sealed class TrickleStream(byte[] data) : MemoryStream(data)
+    {
+        public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, 1));
+    }
+
     private static byte[] Inflate(byte[] stream)
     {
         var output = new MemoryStream();
@@ -50,6 +58,9 @@ public class InflaterTests
     {
         byte[] stored = new byte[] { 0x0F, (5 ^ 38281) & 0xFF, (5 ^ 38281) >> 8 }.Concat(Text.Take(5)).ToArray();
         Assert.Equal(Text.Take(5), Inflate(stored));
+        var output = new MemoryStream();
+        Inflater.Decompress(new TrickleStream(stored), output);
+        Assert.Equal(Text.Take(5), output.ToArray());
 
         Assert.Equal(Text.Take(40), Inflate(Encode(Text.Take(40).ToArray(), CompressionLevel.Fastest, 1)));
         Assert.Equal(Text, Inflate(Encode(Text, CompressionLevel.Optimal, 2)));
@@ -58,6 +69,7 @@ public class InflaterTests
     [Theory]
     [InlineData("1" + "0011" + "0000001" + "00000")]               // a match before any byte
     [InlineData("1" + "0011" + "10010001" + "0000001" + "11110")]  // 'a', then distance code 30, which has no meaning
+    [InlineData("1" + "1110" + "000" + "1101000110101001" + "10000110")]  // a stored block of two bytes that ends after one
     public void Decompress_RejectsABadStream(string bits)
     {
         Assert.Throws<InvalidDataException>(() => Inflate(Pack(bits)));
