@@ -18,7 +18,7 @@ internal static class ConstantTable
         { 12, 12 },     // level block length
         { 13, 127 },    // 7-bit mask
         { 19, 255 },    // fade time maximum
-        { 20, 65535 },  // switch off delay maximum
+        { 20, 16383 },  // switch off delay maximum (two 7-bit bytes)
         { 26, 25650 },  // product properties memory bank
         { 27, 26 },     // level two enabled address
         { 28, 27 },     // level two delay time address

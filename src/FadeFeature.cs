@@ -41,8 +41,8 @@ internal class FadeFeature : LineSwitchFeature
   {
     if (fadeOnTime < 0 || fadeOnTime > byte.MaxValue)
       throw new ArgumentException(string.Format(FeatureGenericStrings.Script_FeatureValueNotWithinRange, "fadeOnTime", "0, 255"));
-    if (switchOffDelayTime < 0 || switchOffDelayTime > ushort.MaxValue)
-      throw new ArgumentException(string.Format(FeatureGenericStrings.Script_FeatureValueNotWithinRange, "switchOffDelayTime", "0 - 65535"));
+    if (switchOffDelayTime < 0 || switchOffDelayTime > 16383)
+      throw new ArgumentException(string.Format(FeatureGenericStrings.Script_FeatureValueNotWithinRange, "switchOffDelayTime", "0 - 16383"));
     if (fadeOffTime < 0 || fadeOffTime > byte.MaxValue)
       throw new ArgumentException(string.Format(FeatureGenericStrings.Script_FeatureValueNotWithinRange, "fadeOffTime", "0, 255"));
     QueueAction(() => this.SendFadeCommand(fadeOnTime, switchOffDelayTime, fadeOffTime, node), FeatureSet.LineSwitch.FadeValues, ReadWriteStatus.Write, node);

@@ -23,7 +23,7 @@ public class PluginTests
         Assert.True(model.FeatureEnabled);
         Assert.Equal((80, 0, 100), (model.HighVoltageLevel.Value, model.HighVoltageLevel.Min, model.HighVoltageLevel.Max));
         Assert.Equal((100, 100, 0), (model.LowVoltageLevel.Value, model.LowVoltageLevel.Max, model.MinDimLevel.Value));
-        Assert.Equal((255, 65535, 255), (model.FadeOnTime.Max, model.SwitchOffDelayTime.Max, model.FadeOffTime.Max));
+        Assert.Equal((255, 16383, 255), (model.FadeOnTime.Max, model.SwitchOffDelayTime.Max, model.FadeOffTime.Max));
         Assert.Equal((16383, 50, false), (model.LevelTwoSwitchOffDelayTime.Max, model.LevelTwo.Max, model.LevelTwoEnabled.Value));
         Assert.Equal((95, true), (model.Note1HighVoltageMaxValue, model.ShowNote2));
         Assert.True(model.IsValid);
